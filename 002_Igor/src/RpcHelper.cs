@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using Igor;
+using Exception = System.Exception;
 
 public static class RpcHelper {
     /// <summary>

@@ -4,8 +4,6 @@ using System.Linq;
 using Protocol;
 
 public interface IServerTime {
-	float TimeTill(long serverMillis);
-	float TimeSince(long serverMillis);
 	float Latency { get; }
 	float Time { get; }
 	long TimeMillis { get; }
