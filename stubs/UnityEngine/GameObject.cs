@@ -156,6 +156,11 @@ namespace UnityEngine
             return GetComponent(typeof(T)) as T;
         }
 
+        public Component[] GetComponents(Type type)
+        {
+            return components.Where(c => type.IsInstanceOfType(c)).ToArray();
+        }
+
         public void SendMessage(string methodName)
         {
             SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
