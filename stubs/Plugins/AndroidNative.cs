@@ -127,6 +127,11 @@ public class GooglePlayConnection : SA.Common.Pattern.Singleton<GooglePlayConnec
         SetState(GPConnectionState.STATE_DISCONNECTED);
     }
 
+    void OnDestroy()
+    {
+        State = GPConnectionState.STATE_DISCONNECTED;
+    }
+
     static void SetState(GPConnectionState state)
     {
         State = state;

@@ -85,7 +85,7 @@ namespace UnityEngine
     public class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
-        internal bool activeSelf = true;
+        public bool activeSelf { get; private set; } = true;
         internal bool dontDestroyOnLoad;
 
         public GameObject() : this("New Game Object")
