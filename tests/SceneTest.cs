@@ -34,8 +34,9 @@ public abstract class SceneTest : EngineTest
                     var stream = client.GetStream();
                     var request = new StringBuilder();
                     var buffer = new byte[4096];
-                    while (!request.ToString().Contains("\r\n\r\n"))
-                        request.Append(Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length)));
+                    int n = 1;
+                    while (!request.ToString().Contains("\r\n\r\n") && n > 0)
+                        request.Append(Encoding.ASCII.GetString(buffer, 0, n = stream.Read(buffer, 0, buffer.Length)));
                     LastRequest = request.ToString().Split("\r\n")[0];
                     string body = VersionText ?? "not found";
                     string head = (VersionText == null ? "HTTP/1.1 404 Not Found" : "HTTP/1.1 200 OK") + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n";

@@ -79,7 +79,7 @@ public class GameServer : IDisposable
             {
                 session.Client = listener.AcceptTcpClient();
             }
-            catch (SocketException)
+            catch (System.Exception e) when (e is SocketException || e is InvalidOperationException)
             {
                 return;
             }
