@@ -206,7 +206,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Calls a lifecycle method by name. Its exception is logged and the frame goes on, as in the
-        /// engine; a Start that returns IEnumerator runs as a coroutine.
+        /// engine.
         /// </summary>
         static void Call(MonoBehaviour c, string name)
         {
@@ -214,7 +214,7 @@ namespace UnityEngine
             if (method == null || method.GetParameters().Length != 0) return;
             try
             {
-                if (method.Invoke(c, null) is IEnumerator routine) c.StartCoroutine(routine);
+                method.Invoke(c, null);
             }
             catch (TargetInvocationException e)
             {

@@ -88,10 +88,6 @@ namespace UnityEngine
         public bool activeSelf { get; private set; } = true;
         internal bool dontDestroyOnLoad;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -230,7 +226,6 @@ namespace UnityEngine
         public Transform parent
         {
             get { return parentTransform; }
-            set { SetParent(value); }
         }
 
         public int childCount

@@ -11,11 +11,6 @@ namespace NiceJson
 
 		public abstract string ToJsonString();
 
-		public override string ToString()
-		{
-			return ToJsonString();
-		}
-
 		/// <summary>
 		/// Escapes quotes, backslashes and control characters for use inside a JSON string.
 		/// </summary>
