@@ -42,7 +42,7 @@ static class Program
         network.SetActive(true);
         var serverTime = new GameObject("ServerTime").AddComponent<ServerTime>();
 
-        if (!EngineHost.Run(() => !dispatcher.Connection.IsConnecting() && Time.frameCount > 0, 5) || !dispatcher.Connection.IsConnected())
+        if (!EngineHost.Run(() => dispatcher.Connection.IsConnected() || dispatcher.Connection.LastException != null, 5) || !dispatcher.Connection.IsConnected())
         {
             Console.WriteLine("Could not connect: " + dispatcher.Connection.LastException?.Message);
             return 1;
