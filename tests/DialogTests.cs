@@ -1,3 +1,4 @@
+using System.Collections;
 using SIS;
 using UnityEngine;
 using Xunit;
@@ -29,6 +30,7 @@ public class DialogTests : SceneTest
 
         string failed = Send("BuyAllCharacters buttonPurchase");
         Assert.True(failed.IndexOf("Contacting store...") < failed.IndexOf("Purchase failed: ProductUnavailable"));
+        Assert.False(scene["QuickMessageWindow"].activeSelf);
         Assert.Equal(-3000, scene["CharacterChooser"].transform.localPosition.y);
         Send("Panel-RequesterInfoOK buttonOK");
         Assert.Equal(0, scene["CharacterChooser"].transform.localPosition.y);
@@ -46,6 +48,7 @@ public class DialogTests : SceneTest
         Assert.DoesNotContain("Purchase failed", Send("BuyAllCharacters purchaseFailed UserCancelled"));
         Assert.False(scene["RequesterWindow"].activeSelf);
         Assert.Contains("Purchase failed: ProductUnavailable", Send("BuyAllCharacters" + Open + "Red Panda", "BuyAllCharacters buttonPurchase"));
+        Assert.DoesNotContain("Caller", Send("BuyAllCharacters purchaseSuccessfull " + GameScene.BundleIdentifier + ".unlockall"));
 
         Send("BuyPremiumBoards open Go=Caller;Func=result");
         string other = Run(() => IAPManager.SucceedPurchaseForTest(GameScene.BundleIdentifier + ".removeads"));
@@ -66,6 +69,19 @@ public class DialogTests : SceneTest
         Send("BuyOrTryAgain" + Open + "Owl");
         Assert.Contains("Caller: result True", Run(() => IAPManager.SucceedPurchaseForTest(GameScene.BundleIdentifier + ".removeads")));
         Assert.False(scene["BuyOrTryAgain"].activeSelf);
+    }
+
+    [Fact]
+    public void QuickMessageHidesItselfAndANewerMessageStartsItsTimeAgain()
+    {
+        Start();
+        var window = scene["QuickMessageWindow"];
+        scene["Panel-QuickMessage"].SendMessage("open", new Hashtable { { "Info", "first" }, { "Placement", "Top" } });
+        EngineHost.Run(() => false, 1.5f);
+        scene["Panel-QuickMessage"].SendMessage("open", new Hashtable { { "Info", "second" }, { "Placement", "Top" } });
+        EngineHost.Run(() => false, 1);
+        Assert.True(window.activeSelf);
+        Assert.True(EngineHost.Run(() => !window.activeSelf, 2));
     }
 
     [Fact]

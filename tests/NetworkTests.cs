@@ -209,8 +209,9 @@ public class NetworkTests : EngineTest
         Client();
         var time = new GameObject("ServerTime").AddComponent<ServerTime>();
         Settle(() => time.Latency > 0);
-        long serverNow = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        long serverNow = server.Now;
         Assert.InRange(time.TimeMillis, serverNow - 250, serverNow + 250);
+        Assert.InRange(time.Time, serverNow * ServerTime.Millis2Sec - 1, serverNow * ServerTime.Millis2Sec + 1);
         Assert.InRange(time.TimeTill(serverNow + 5000), 4.5f, 5.5f);
         Assert.InRange(time.TimeSince(serverNow - 2000), 1.5f, 2.5f);
         Assert.Equal(time.ShiftMillis * ServerTime.Millis2Sec, time.Shift, 3);

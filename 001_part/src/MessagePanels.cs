@@ -4,7 +4,8 @@ using UnityEngine;
 using SIS;
 
 /// <summary>
-/// "Panel-QuickMessage": a short message shown at the top or the bottom of the screen.
+/// "Panel-QuickMessage": a short message shown at the top or the bottom of the screen. It hides
+/// itself showSeconds after it opens; a newer message starts that time again.
 /// </summary>
 [Serializable]
 public class QuickMessage : MonoBehaviour
@@ -13,6 +14,8 @@ public class QuickMessage : MonoBehaviour
 
 	public UILabel infoText;
 
+	public float showSeconds = 2f;
+
 	public virtual void open(Hashtable @params)
 	{
 		window.SetActive(true);
@@ -20,6 +23,14 @@ public class QuickMessage : MonoBehaviour
 		Vector3 localPosition = window.transform.localPosition;
 		localPosition.y = (string)@params["Placement"] == "Top" ? 250 : -250;
 		window.transform.localPosition = localPosition;
+		StopAllCoroutines();
+		StartCoroutine(hideLater());
+	}
+
+	private IEnumerator hideLater()
+	{
+		yield return new WaitForSeconds(showSeconds);
+		window.SetActive(false);
 	}
 }
 

@@ -66,8 +66,8 @@ static class Program
         Console.WriteLine("Sent room message 'hello'");
 
         EngineHost.Run(() => false, 1);
-        Console.WriteLine("Server time " + DateTimeOffset.FromUnixTimeMilliseconds(serverTime.TimeMillis).ToString("HH:mm:ss.fff") +
-            " UTC, shift " + serverTime.ShiftMillis + " ms, latency " + serverTime.Latency + " ms");
+        Console.WriteLine("Server time " + serverTime.Time.ToString("0.000") + " s, shift " + serverTime.Shift.ToString("0.000") +
+            " s, latency " + serverTime.Latency + " ms");
         EngineHost.Quit();
         return 0;
     }

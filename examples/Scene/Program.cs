@@ -37,6 +37,11 @@ public static class Program
     {
         string[] parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
         if (parts.Length < 2) return;
+        if (parts[1] == "purchaseSuccessfull")
+        {
+            Console.WriteLine("Refused: purchaseSuccessfull comes only from the store");
+            return;
+        }
         if (!scene.TryGetValue(parts[0], out GameObject target))
         {
             Console.WriteLine("No object named " + parts[0]);

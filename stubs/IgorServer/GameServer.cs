@@ -2,6 +2,7 @@
 // answers the four services from state kept in memory.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -46,6 +47,7 @@ public class GameServer : IDisposable
     readonly List<Session> sessions = new List<Session>();
     readonly List<Player> players = new List<Player>();
     readonly List<Room> rooms = new List<Room>();
+    readonly Stopwatch clock = Stopwatch.StartNew();
 
     public GameServer(int port)
     {
@@ -57,9 +59,12 @@ public class GameServer : IDisposable
 
     public int Port { get; }
 
-    static long Now
+    /// <summary>
+    /// The server clock: milliseconds since the server started.
+    /// </summary>
+    public long Now
     {
-        get { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); }
+        get { return clock.ElapsedMilliseconds; }
     }
 
     public void Dispose()

@@ -1,6 +1,6 @@
 // Ad stand-ins for Chartboost and the AdMob plug-in (GoogleMobileAd): loads succeed on the next
-// frame unless NoFill is set; showing raises opened and closed; a rewarded video raises OnRewarded
-// and then closed. Nothing is shown but a line of text.
+// frame, AdMob's none when GoogleMobileAd.NoFill is set; showing raises opened and closed; a
+// rewarded video raises OnRewarded and then closed. Nothing is shown but a line of text.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -153,7 +153,7 @@ public class GooglePlayManager : SA.Common.Pattern.Singleton<GooglePlayManager>
     public GooglePlayerTemplate player { get; } = new GooglePlayerTemplate
     {
         name = Environment.UserName,
-        playerId = "p" + (uint)Environment.UserName.GetHashCode(),
+        playerId = "p" + Device.StableHash(Environment.UserName),
     };
 
     public string loadedAuthToken { get; private set; } = string.Empty;
@@ -273,7 +273,7 @@ public class GP_AppInvitesController : SA.Common.Pattern.Singleton<GP_AppInvites
     public void StartInvitationDialog(GP_AppInviteBuilder builder)
     {
         Debug.Log("GP_AppInvitesController: invite '" + builder.Title + "': " + builder.Message);
-        sent = new GP_AppInvite { Id = "invite-" + (uint)(builder.Title + builder.Message).GetHashCode(), DeepLink = builder.DeepLink };
+        sent = new GP_AppInvite { Id = "invite-" + Device.StableHash(builder.Title + builder.Message), DeepLink = builder.DeepLink };
         var result = new GP_SendAppInvitesResult { IsSucceeded = true, InvitationIds = new[] { sent.Id }, Message = builder.Message };
         Device.Later(() => Device.Raise(ActionAppInvitesSent, result));
     }

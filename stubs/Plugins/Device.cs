@@ -22,4 +22,14 @@ static class Device
     {
         EngineHost.NextFrame(answer);
     }
+
+    /// <summary>
+    /// A hash of the text that is the same on every run, unlike string.GetHashCode (FNV-1a).
+    /// </summary>
+    public static uint StableHash(string text)
+    {
+        uint hash = 2166136261;
+        foreach (char c in text) hash = (hash ^ c) * 16777619;
+        return hash;
+    }
 }

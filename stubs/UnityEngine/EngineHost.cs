@@ -179,6 +179,11 @@ namespace UnityEngine
             return co;
         }
 
+        internal static void StopCoroutines(MonoBehaviour owner)
+        {
+            coroutines.RemoveAll(co => co.owner == owner);
+        }
+
         internal static void Finish(Coroutine co)
         {
             co.done = true;

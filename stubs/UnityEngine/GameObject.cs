@@ -80,6 +80,11 @@ namespace UnityEngine
         {
             return EngineHost.StartCoroutine(this, routine);
         }
+
+        public void StopAllCoroutines()
+        {
+            EngineHost.StopCoroutines(this);
+        }
     }
 
     public class GameObject : Object
