@@ -124,7 +124,7 @@ namespace UnityEngine
         internal static void Disable(MonoBehaviour c)
         {
             if (c.awoken && c.enabled) Call(c, "OnDisable");
-            coroutines.RemoveAll(co => co.owner == c);
+            StopCoroutines(c);
         }
 
         internal static void DestroyObject(GameObject root)
@@ -167,7 +167,7 @@ namespace UnityEngine
 
         static void Forget(MonoBehaviour c)
         {
-            coroutines.RemoveAll(co => co.owner == c);
+            StopCoroutines(c);
             pendingStart.Remove(c);
         }
 
