@@ -63,7 +63,7 @@ public class GameFunctionsTests : SceneTest
     }
 
     [Fact]
-    public void IsHigherThanComparesAsManyDigitsAsTheShorterHas()
+    public void IsHigherThanComparesThePartsTheShorterHas()
     {
         Start();
         Assert.True(Functions.isHigherThan("2.1.1", "2.1.0"));
@@ -72,6 +72,8 @@ public class GameFunctionsTests : SceneTest
         Assert.False(Functions.isHigherThan("2", "2.1"));
         Assert.False(Functions.isHigherThan("2.1", "2.1.0"));
         Assert.False(Functions.isHigherThan("2.1", "2.1"));
+        Assert.True(Functions.isHigherThan("1.10", "1.9"));
+        Assert.False(Functions.isHigherThan("1.9", "1.10.0"));
     }
 
     [Fact]

@@ -18,7 +18,8 @@ public class ServicesTests : SceneTest
         Assert.True(scene["UI Root"].activeSelf);
         string shared = Send("Sharing share Come and play");
         Assert.Contains("Android:   putExtra android.content.Intent.EXTRA_TEXT = Come and play", shared);
-        Assert.Contains("Android:   putExtra android.content.Intent.EXTRA_STREAM = android.net.Uri.parse(file://" + Application.persistentDataPath + "/Ludo 3D.png)", shared);
+        Assert.Contains("Android:   putExtra android.content.Intent.EXTRA_STREAM = android.net.Uri.parse(file://" + Application.persistentDataPath + "/GamePic.png)", shared);
+        Assert.Contains("Android:   setType image/png", shared);
         Assert.Contains("Android: com.unity3d.player.UnityPlayer.currentActivity.startActivity(android.content.Intent.createChooser(android.content.Intent, Share MEEEE))", shared);
         Assert.EndsWith("Analytics: Share-PressedShareButton\n", shared);
     }
@@ -36,6 +37,8 @@ public class ServicesTests : SceneTest
         Send("Social Start");
         Assert.Equal("New Cool Game: 'Ludo 3D' , Amazon Store: https://www.amazon.com/gp/mas/dl/android?p=com.dormeza.ludo3d", SocialMessage);
 
+        Assert.Contains("EXTRA_TEXT = New Cool Game: 'Ludo 3D' , Amazon Store: ", Send("Social openNativeShare"));
+        functions.isAmasonStore = false;
         string plain = Send("Social openNativeShare");
         Assert.Contains("EXTRA_TEXT = I am playing 'Ludo 3D Multiplayer'. iPhone/iPad: https://itunes.apple.com/app/id1111111111 , Android: https://bit.ly/ludo-android", plain);
         byte[] png = File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "Ludo 3D.png"));
@@ -59,6 +62,11 @@ public class ServicesTests : SceneTest
         GoogleMobileAd.NoFill = true;
         Assert.Equal(3, Count(Send("StansAdController OnInterstisialsClosed"), "Interstitial AD FAILED LOADING"));
         Assert.Contains("FAILED LOADING with error code: 3", Run(GoogleMobileAd.LoadRewardedVideo));
+
+        GoogleMobileAd.NoFill = false;
+        EngineHost.LoadScene();
+        string again = Run(() => new GameObject("StansAdController").AddComponent<StansAdController>());
+        Assert.Equal(1, Count(again, "Interstitial AD is loaded"));
     }
 
     [Fact]

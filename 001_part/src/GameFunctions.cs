@@ -239,8 +239,9 @@ public class GameFunctions : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Dots are removed, both strings are cut to the shorter length and compared as integers. On a
-	/// tie the longer one wins. For example "1.3" vs "1.2.5" compares "13" vs "12", giving true.
+	/// The parts between dots are compared as integers in turn, up to the shorter one's last part.
+	/// On a tie the longer one wins. For example "1.3" vs "1.2.5" compares 3 vs 2, giving true, and
+	/// "1.10" vs "1.9" compares 10 vs 9.
 	/// </summary>
 	public virtual bool isHigherThan (string id1, string id2) { //comparison function
 		/* 	Returns true only if:
@@ -253,20 +254,20 @@ public class GameFunctions : MonoBehaviour {
 		*/
 		bool ret = false;
 		
-		id1 = id1.Replace(".",string.Empty); //get rid of periods
-		id2 = id2.Replace(".",string.Empty); //get rid of periods
+		string[] parts1 = id1.Split('.'); //compare part by part
+		string[] parts2 = id2.Split('.');
 		
-		int id1l = id1.Length;
-		int id2l = id2.Length;
+		int id1l = parts1.Length;
+		int id2l = parts2.Length;
 		
-		if (id1l > id2l) id1 = id1.Substring(0,id2l); //compare only as many digits as the shorter string has
-		else if (id2l > id1l) id2 = id2.Substring(0,id1l);
+		int i = 0; //skip the equal parts, but not the shorter one's last part
+		while (i < id1l - 1 && i < id2l - 1 && UnityScript.Lang.UnityBuiltins.parseInt(parts1[i]) == UnityScript.Lang.UnityBuiltins.parseInt(parts2[i])) i++;
 		
-		int idd1 = UnityScript.Lang.UnityBuiltins.parseInt(id1); //final check for higher number only
-		int idd2 = UnityScript.Lang.UnityBuiltins.parseInt(id2);
+		int idd1 = UnityScript.Lang.UnityBuiltins.parseInt(parts1[i]); //final check for higher number only
+		int idd2 = UnityScript.Lang.UnityBuiltins.parseInt(parts2[i]);
 		
 		if (idd1 > idd2) ret = true;
-		// id1l and id2l still hold the lengths from before the cut.
+		// Equal here means every part the shorter one has is equal.
 		if (idd1 == idd2 && id1l > id2l) ret = true;	
 		return ret;
 	}	
@@ -301,6 +302,7 @@ public class GameFunctions : MonoBehaviour {
 		} else {
 			HT = new Hashtable {{"response",www.text}, {"error",string.Empty}}; //load complete - return www as per normal
 		}
+		www.Dispose(); //also stops a download that timed out
 		
 		GameObject go = (GameObject) @params["Go"];
 		go.SendMessage( (string) @params["Func"], HT); //run the function given by the caller		

@@ -25,9 +25,9 @@ public class SharingTS : MonoBehaviour
 	}
 	
 	public virtual void share(string socialMessage) {
-		// Needs an object named "GameFunctions" in the scene; its gameName sets the file name and
-		// the subject.
-		string path = (Application.persistentDataPath + "/") + "" + ( (GameFunctions) GameObject.Find("GameFunctions").GetComponent(typeof(GameFunctions)) ).gameName + ".png";
+		// Shares the screenshot taken in Awake. Needs an object named "GameFunctions" in the scene;
+		// its gameName sets the subject.
+		string path = (Application.persistentDataPath + "/") + "" + screenshotFilename;
 		
 		// The Android intent is built only outside the editor, but the analytics event below is
 		// sent in both cases.
@@ -42,7 +42,7 @@ public class SharingTS : MonoBehaviour
 			intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_STREAM"), uriObject);
 			intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_TEXT"), socialMessage);
 			intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_SUBJECT"),  ( (GameFunctions) GameObject.Find("GameFunctions").GetComponent(typeof(GameFunctions)) ).gameName );
-			intentObject.Call<AndroidJavaObject>("setType", "image/jpeg");
+			intentObject.Call<AndroidJavaObject>("setType", "image/png");
 			AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 			AndroidJavaObject currentActivity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
 			// The chooser makes the system list the apps that can take this intent.

@@ -37,14 +37,17 @@ public class Social : MonoBehaviour
         if (((GameFunctions) gameFunctions.GetComponent(typeof(GameFunctions))).bitlyIOS != string.Empty) iosLink = ((GameFunctions) gameFunctions.GetComponent(typeof(GameFunctions))).bitlyIOS;
         string username;
         // This rebuilds socialMessage on each share, replacing the text Start built, so the
-        // localized terms follow the current language.
-        if (OnlinePlay.username == string.Empty) socialMessage = RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(I2.Loc.LocalizationManager.GetTermTranslation("SHARE_MESSAGE_PLAYING"), " '"), I2.Loc.LocalizationManager.GetTermTranslation("GAMENAME")), " 3D Multiplayer'. iPhone/iPad: "), iosLink), " , Android: "), androidLink);
-        else
+        // localized terms follow the current language. Amazon builds keep the Amazon-only text.
+        if (!((GameFunctions) gameFunctions.GetComponent(typeof(GameFunctions))).isAmasonStore)
         {
-            // The name is run through stripUsernameCode before it goes into the text; this needs
-            // an object named LudoGame with a guiController in the scene.
-            username = ((guiController) GameObject.Find("LudoGame").GetComponent(typeof(guiController))).stripUsernameCode(OnlinePlay.username);
-            socialMessage = RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(I2.Loc.LocalizationManager.GetTermTranslation("SHARE_MESSAGE_PLAYING"), " '"), I2.Loc.LocalizationManager.GetTermTranslation("GAMENAME")), " 3D Multiplayer'. "), I2.Loc.LocalizationManager.GetTermTranslation("ADDMYUSERNAME")), ": "), username), "  ,iOS: "), iosLink), " , Android: "), androidLink);
+            if (OnlinePlay.username == string.Empty) socialMessage = RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(I2.Loc.LocalizationManager.GetTermTranslation("SHARE_MESSAGE_PLAYING"), " '"), I2.Loc.LocalizationManager.GetTermTranslation("GAMENAME")), " 3D Multiplayer'. iPhone/iPad: "), iosLink), " , Android: "), androidLink);
+            else
+            {
+                // The name is run through stripUsernameCode before it goes into the text; this needs
+                // an object named LudoGame with a guiController in the scene.
+                username = ((guiController) GameObject.Find("LudoGame").GetComponent(typeof(guiController))).stripUsernameCode(OnlinePlay.username);
+                socialMessage = RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(I2.Loc.LocalizationManager.GetTermTranslation("SHARE_MESSAGE_PLAYING"), " '"), I2.Loc.LocalizationManager.GetTermTranslation("GAMENAME")), " 3D Multiplayer'. "), I2.Loc.LocalizationManager.GetTermTranslation("ADDMYUSERNAME")), ": "), username), "  ,iOS: "), iosLink), " , Android: "), androidLink);
+            }
         }
         Analytics.CustomEvent("Share-PressedShareButton");
         Texture2D tex = new Texture2D(sharePic.width, sharePic.height, TextureFormat.ARGB32, false);
@@ -53,6 +56,7 @@ public class Social : MonoBehaviour
         tex.SetPixels(0, 0, sharePic.width, sharePic.height, sharePic.GetPixels());
         tex.Apply();
         var bytes = tex.EncodeToPNG();
+        Destroy(tex);
         // The file name is the game name, so every share overwrites the same file in
         // persistentDataPath, and characters in the name that are invalid in a path make the write
         // throw.
@@ -71,7 +75,7 @@ public class Social : MonoBehaviour
             intentObject.Call<AndroidJavaObject>("putExtra", new object[] {intentClass.GetStatic<string>("EXTRA_STREAM"), uriObject});
             intentObject.Call<AndroidJavaObject>("putExtra", new object[] {intentClass.GetStatic<string>("EXTRA_TEXT"), socialMessage});
             intentObject.Call<AndroidJavaObject>("putExtra", new object[] {intentClass.GetStatic<string>("EXTRA_SUBJECT"), ((GameFunctions) gameFunctions.GetComponent(typeof(GameFunctions))).gameName});
-            intentObject.Call<AndroidJavaObject>("setType", new object[] {"image/jpeg"});
+            intentObject.Call<AndroidJavaObject>("setType", new object[] {"image/png"});
             var unity = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
             var currentActivity = unity.GetStatic<AndroidJavaObject>("currentActivity");
             var chooser = intentClass.CallStatic<AndroidJavaObject>("createChooser", new object[] {intentObject, "Share MEEEE"});

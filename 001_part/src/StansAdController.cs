@@ -23,6 +23,20 @@ public class StansAdController : MonoBehaviour
         GoogleMobileAd.LoadRewardedVideo();
     }
 
+    public virtual void OnDestroy()
+    {
+        // The plug-in's events are static, so a destroyed controller (a scene reload) leaves them
+        // here; otherwise its handlers would still run beside the next controller's.
+        GoogleMobileAd.OnInterstitialLoaded -= OnInterstisialsLoaded;
+        GoogleMobileAd.OnInterstitialOpened -= OnInterstisialsOpen;
+        GoogleMobileAd.OnInterstitialClosed -= OnInterstisialsClosed;
+        GoogleMobileAd.OnInterstitialFailedLoading -= OnInterstitialFailedLoading;
+        GoogleMobileAd.OnRewardedVideoLoaded -= HandleOnRewardedVideoLoaded;
+        GoogleMobileAd.OnRewardedVideoAdClosed -= HandleOnRewardedVideoAdClosed;
+        GoogleMobileAd.OnRewardedVideoAdFailedToLoad -= HandleOnRewardedVideoAdFailedToLoad;
+        GoogleMobileAd.OnRewarded -= HandleOnRewarded;
+    }
+
     public virtual void OnInterstisialsLoaded()
     {
         Debug.Log("StansAdController: AdMob Interstitial AD is loaded");

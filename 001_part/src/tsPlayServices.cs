@@ -94,6 +94,13 @@ public class tsPlayServices : MonoBehaviour {
 		GP_AppInvitesController.ActionAppInviteRetrieved -= HandleActionAppInviteRetrieved;
 	}
 
+	// The handlers the calls below add stay until the object is destroyed.
+	public void OnDestroy() {
+		GooglePlayManager.ActionOAuthTokenLoaded -= ActionOAuthTokenLoaded;
+		GooglePlayManager.ActionSendGiftResultReceived -= OnGiftRequestResult;
+		GooglePlayManager.ActionAvailableDeviceAccountsLoaded -= ActionAvaliableDeviceAccountsLoaded;
+	}
+
 	public void connect()	{
 		Singleton<GooglePlayConnection>.Instance.Connect();
 	}
@@ -128,6 +135,7 @@ public class tsPlayServices : MonoBehaviour {
 
 	// Load auth token
 	public void loadOAuthToken () {
+		GooglePlayManager.ActionOAuthTokenLoaded -= ActionOAuthTokenLoaded; // added once however often this is called
 		GooglePlayManager.ActionOAuthTokenLoaded += ActionOAuthTokenLoaded;
 		Singleton<GooglePlayManager>.Instance.LoadToken ();
 	}
@@ -139,6 +147,7 @@ public class tsPlayServices : MonoBehaviour {
 	// Send an ASK gift (request gifts from friends)
 	public void sendWish(string giftName){
 		// result returns GooglePlayGiftRequestResult
+		GooglePlayManager.ActionSendGiftResultReceived -= OnGiftRequestResult;   // added once however often this is called
 		GooglePlayManager.ActionSendGiftResultReceived += OnGiftRequestResult;   // returns GooglePlayGiftRequestResult
 		int giftId = giftNameToId(giftName);
 		if(giftId != -1) {
@@ -160,6 +169,7 @@ public class tsPlayServices : MonoBehaviour {
 	// Send a GIFT gift to a friend
 	public void sendGift(string giftName){
 		// result returns GooglePlayGiftRequestResult
+		GooglePlayManager.ActionSendGiftResultReceived -= OnGiftRequestResult;
 		GooglePlayManager.ActionSendGiftResultReceived += OnGiftRequestResult;
 		int giftId = giftNameToId(giftName);
 		if ( giftId != -1 ) {
@@ -317,6 +327,7 @@ public class tsPlayServices : MonoBehaviour {
 	// Code Examples, not needed.
 	
 	public void listAccounts(){
+		GooglePlayManager.ActionAvailableDeviceAccountsLoaded -= ActionAvaliableDeviceAccountsLoaded;
 		GooglePlayManager.ActionAvailableDeviceAccountsLoaded += ActionAvaliableDeviceAccountsLoaded;
 		Singleton<GooglePlayManager>.Instance.RetrieveDeviceGoogleAccounts();
 	}

@@ -1,18 +1,16 @@
-// Helper of the plug-in stand-ins: raises a plug-in's event for the components still alive.
+// Helper of the plug-in stand-ins: raises a plug-in's event and answers on the next frame.
 using System;
 using UnityEngine;
 
 static class Device
 {
     /// <summary>
-    /// Calls each handler, skipping those of destroyed components, as a device callback would.
+    /// Calls every handler on the event, those of destroyed components too: a plug-in's static
+    /// event keeps a handler until it is removed.
     /// </summary>
     public static void Raise(Delegate handlers, params object[] args)
     {
-        if (handlers == null) return;
-        foreach (Delegate handler in handlers.GetInvocationList())
-            if (!(handler.Target is UnityEngine.Object target) || target != null)
-                handler.DynamicInvoke(args);
+        handlers?.DynamicInvoke(args);
     }
 
     /// <summary>

@@ -4,29 +4,37 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
 {
     /// <summary>
-    /// A real HTTP GET through HttpClient, which honours the http_proxy setting.
+    /// A real HTTP GET through HttpClient, which honours the http_proxy setting. Dispose stops it.
     /// </summary>
-    public class WWW
+    public class WWW : IDisposable
     {
         static readonly HttpClient client = new HttpClient();
+        readonly CancellationTokenSource cancel = new CancellationTokenSource();
         readonly Task<string> request;
 
         public WWW(string url)
         {
-            request = Fetch(url);
+            request = Fetch(url, cancel.Token);
         }
 
-        static async Task<string> Fetch(string url)
+        public void Dispose()
         {
-            using (var response = await client.GetAsync(url))
+            cancel.Cancel();
+            cancel.Dispose();
+        }
+
+        static async Task<string> Fetch(string url, CancellationToken token)
+        {
+            using (var response = await client.GetAsync(url, token))
             {
                 response.EnsureSuccessStatusCode();
-                return await response.Content.ReadAsStringAsync();
+                return await response.Content.ReadAsStringAsync(token);
             }
         }
 
