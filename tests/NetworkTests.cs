@@ -83,22 +83,23 @@ public class NetworkTests : EngineTest
             var states = new List<ConnectionState>();
             connection.OnStateChanged = c => states.Add(c.State);
             connection.Connect("localhost", server.Port);
-            var parser = new Parser();
-            var deadline = DateTime.Now.AddSeconds(5);
-            List<BinaryReader> messages;
-            while ((messages = parser.Flush()).Count == 0 && DateTime.Now < deadline)
-            {
-                byte[] data = connection.Recv();
-                if (data != null) Assert.True(parser.Parse(data, data.Length));
-            }
-            Assert.Equal(new[] { NetworkDispatcher.TimeServiceId, (byte)0 }, messages[0].ReadBytes(2));
-            Assert.Equal(new[] { ConnectionState.Connecting, ConnectionState.Connected }, states);
-
             var packer = new Packer();
             packer.BeginPack().Write(new byte[] { NetworkDispatcher.TimeServiceId, 1, 5, 0 });
             packer.EndPack();
             var packed = packer.Flush();
             connection.Send(packed.GetBuffer(), (int)packed.Position);
+            var parser = new Parser();
+            var deadline = DateTime.Now.AddSeconds(5);
+            var messages = new List<BinaryReader>();
+            while (messages.Count < 2 && DateTime.Now < deadline)
+            {
+                byte[] data = connection.Recv();
+                if (data != null) Assert.True(parser.Parse(data, data.Length));
+                messages.AddRange(parser.Flush());
+            }
+            Assert.Equal(new[] { NetworkDispatcher.TimeServiceId, (byte)0 }, messages[0].ReadBytes(2));
+            Assert.Equal(new[] { NetworkDispatcher.TimeServiceId, (byte)1, (byte)5, (byte)0, (byte)0 }, messages[1].ReadBytes(5));
+            Assert.Equal(new[] { ConnectionState.Connecting, ConnectionState.Connected }, states);
             Assert.True(connection.Info.Send > 0);
             connection.Disconnect();
             Assert.Equal(ConnectionState.Disconnected, connection.State);
@@ -211,6 +212,10 @@ public class NetworkTests : EngineTest
         Settle(() => time.Latency > 0);
         long serverNow = server.Now;
         Assert.InRange(time.TimeMillis, serverNow - 250, serverNow + 250);
+        // The reply is stamped about a frame after the request and read two frames later, so the
+        // midpoint estimate runs behind by about a sixth of the round trip, not the half more
+        // that taking latency off again would add.
+        Assert.InRange(serverNow - time.TimeMillis, -time.Latency / 3, time.Latency / 3);
         Assert.InRange(time.Time, serverNow * ServerTime.Millis2Sec - 1, serverNow * ServerTime.Millis2Sec + 1);
         Assert.InRange(time.TimeTill(serverNow + 5000), 4.5f, 5.5f);
         Assert.InRange(time.TimeSince(serverNow - 2000), 1.5f, 2.5f);

@@ -58,10 +58,7 @@ public class NetworkDispatcher : Singleton<INetworkDispatcher>, INetworkDispatch
 				Debug.LogError("NetworkDispatcher: " + e.Message);
 			}
 		}
-		// What is sent while connecting would be lost, so it waits in the packer until connected.
-		if (Connection.IsConnected()) {
-			dispatcher.FlushSend();
-		}
+		dispatcher.FlushSend();
 	}
 
 	protected override void Shutdown() {

@@ -91,9 +91,10 @@ public class ServerTime : Singleton<IServerTime>, IServerTime, IServiceTimeListe
 
     public long ShiftMillis {
         get {
-			// Server time equals client time plus this shift. Example: syncDelta 1000, latency 80
-			// and LagCompensation 0 give a shift of 960.
-			return syncDelta - latency/2 + LagCompensation;
+			// Server time equals client time plus this shift. syncDelta is already taken at the
+			// round trip's midpoint, so latency is not taken off again. Example: syncDelta 1000
+			// and LagCompensation 0 give a shift of 1000.
+			return syncDelta + LagCompensation;
         }
     }
 

@@ -53,9 +53,9 @@ namespace Igor
                     socket.ReceiveBufferSize = 65535;
                     socket.SendBufferSize = 65535;
                     ChangeState(ConnectionState.Connecting);
-                    // Only the first resolved address is tried. The socket is InterNetwork, so a
-                    // first address of another family fails and ends in Disconnected.
-                    IPAddress addr = Dns.GetHostAddresses(host)[0];
+                    // Only the first resolved address is tried. The socket is InterNetwork, so the
+                    // first IPv4 address is taken.
+                    IPAddress addr = Array.Find(Dns.GetHostAddresses(host), a => a.AddressFamily == AddressFamily.InterNetwork);
                     IPEndPoint endPoint = new IPEndPoint(addr, port);
                     socket.Connect(endPoint);
                     ChangeState(ConnectionState.Connected);

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 
@@ -15,6 +16,7 @@ namespace Igor
         private ConnectionInfo info;
         private Socket socket;
         private IAsyncResult asyncConnect;
+        private MemoryStream pendingSend = new MemoryStream();
 
         public NonBlockingConnection()
         {}
@@ -44,6 +46,7 @@ namespace Igor
                 {
                     lastException = null;
                     asyncConnect = null;
+                    pendingSend.SetLength(0);
                     info = new ConnectionInfo();
                     socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     // The socket stays blocking; only the connect is asynchronous, so Send can
@@ -52,7 +55,8 @@ namespace Igor
                     socket.ReceiveBufferSize = 65535;
                     socket.SendBufferSize = 65535;
                     ChangeState(ConnectionState.Connecting);
-                    IPAddress addr = Dns.GetHostAddresses(host)[0];
+                    // The socket is InterNetwork, so the first IPv4 address is taken.
+                    IPAddress addr = Array.Find(Dns.GetHostAddresses(host), a => a.AddressFamily == AddressFamily.InterNetwork);
                     IPEndPoint endPoint = new IPEndPoint(addr, port);
                     // Returns with state still Connecting.
                     BeginConnect(endPoint);
@@ -71,6 +75,9 @@ namespace Igor
 
         public void Send(byte[] data, int size)
         {
+            // While Connecting the payload is kept, and sent first once connected.
+            if (state == ConnectionState.Connecting)
+                pendingSend.Write(data, 0, size);
             Update(() => {
                 int index = 0;
                 while (index < size)
@@ -156,6 +163,10 @@ namespace Igor
 
                 socket.EndConnect(asyncConnect);
                 ChangeState(ConnectionState.Connected);
+                byte[] pending = pendingSend.ToArray();
+                pendingSend.SetLength(0);
+                if (pending.Length > 0)
+                    Send(pending, pending.Length);
             }
         }
 
@@ -176,7 +187,7 @@ namespace Igor
                     case ConnectionState.Connecting:
                         {
                             // While Connecting, only the connect advances. A Send payload passed
-                            // in this state is neither written nor queued.
+                            // in this state waits in pendingSend.
                             UpdateConnecting();
                             break;
                         }
