@@ -90,7 +90,7 @@ public class BuyAllCharacters : MonoBehaviour
 		string productSuffix = (string)productNameValue;
 		productSuffix = productSuffix.ToLower();
 		productSuffix = productSuffix.Replace(" ", string.Empty);
-		string bundleIdentifier = ((GameFunctions)((UnityEngine.Object)GameObject.Find("GameFunctions").GetComponent(typeof(GameFunctions)))).bundleIdentifier;
+		string bundleIdentifier = ((GameFunctions)GameObject.Find("GameFunctions").GetComponent(typeof(GameFunctions))).bundleIdentifier;
 		// The product id is the bundle identifier plus the lowercased name without spaces, e.g.
 		// "Red Fox" gives bundleIdentifier + ".redfox".
 		iapIdentifier = RuntimeServices.op_Addition(RuntimeServices.op_Addition(bundleIdentifier, "."), productSuffix);
@@ -114,23 +114,21 @@ public class BuyAllCharacters : MonoBehaviour
 			price = "1";
 		}
 		priceUnlockAll.text = price;
-		BuyAllCharacters goOwner = this;
 		object goValue = @params["Go"];
 		if (!(goValue is GameObject))
 		{
 			goValue = RuntimeServices.Coerce(goValue, typeof(GameObject));
 		}
-		goOwner.returnGO = (GameObject)goValue;
-		BuyAllCharacters funcOwner = this;
+		returnGO = (GameObject)goValue;
 		object funcValue = @params["Func"];
 		if (!(funcValue is string))
 		{
 			funcValue = RuntimeServices.Coerce(funcValue, typeof(string));
 		}
-		funcOwner.returnFunc = (string)funcValue;
+		returnFunc = (string)funcValue;
 		setCharacter(characterNameToId(charName));
-		((Component)this).gameObject.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
-		iTween.ScaleTo(((Component)this).gameObject, new Hash
+		gameObject.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
+		iTween.ScaleTo(gameObject, new Hash
 		{
 			{
 				"scale",
@@ -150,7 +148,7 @@ public class BuyAllCharacters : MonoBehaviour
 			},
 			{
 				"oncompletetarget",
-				((Component)this).gameObject
+				gameObject
 			},
 			{
 				"oncomplete",
@@ -161,26 +159,22 @@ public class BuyAllCharacters : MonoBehaviour
 
 	public virtual void setCharacter(int id)
 	{
-		GameObject parentGO = null;
-		GameObject characterGO = null;
-		parentGO = GameObject.Find("BuyAllCharacters/CharacterWidget/SelectCharacter");
+		GameObject parentGO = GameObject.Find("BuyAllCharacters/CharacterWidget/SelectCharacter");
 		// Only the first child is destroyed, so this assumes the slot holds at most one previous
 		// character.
 		if (parentGO.transform.childCount > 0)
 		{
-			UnityEngine.Object.Destroy(((Component)parentGO.transform.GetChild(0)).gameObject);
+			UnityEngine.Object.Destroy(parentGO.transform.GetChild(0).gameObject);
 		}
-		characterGO = NGUITools.AddChild(parentGO, characterList.characterPrefabs[id]);
+		GameObject characterGO = NGUITools.AddChild(parentGO, characterList.characterPrefabs[id]);
 		NGUITools.SetChildLayer(characterGO.transform, LayerMask.NameToLayer("NGUI"));
 		((Animator)characterGO.GetComponent(typeof(Animator))).runtimeAnimatorController = animalAnimations;
 		characterGO.AddComponent(typeof(animationControllerCharChooser));
 		int depth = 2;
 		Vector3 localPosition = characterGO.transform.localPosition;
-		float z;
 		// Places the character at local z 2 in front of the widget.
-		localPosition.z = z = (float)depth;
-		Vector3 position;
-		characterGO.transform.localPosition = position = localPosition;
+		localPosition.z = depth;
+		characterGO.transform.localPosition = localPosition;
 	}
 
 	/// <summary>
@@ -189,10 +183,8 @@ public class BuyAllCharacters : MonoBehaviour
 	/// </summary>
 	public virtual int characterNameToId(string findName)
 	{
-		int i;
-		i = default(int);
+		int i = 0;
 		int foundId = 0;
-		i = 0;
 		while (i < characterList.characterPrefabs.Length)
 		{
 			if (findName == characterList.characterNames[i])
@@ -246,7 +238,7 @@ public class BuyAllCharacters : MonoBehaviour
 	{
 		// The caller gets false when the dialog is dismissed without buying; without Go or Func
 		// nothing is sent.
-		if ((UnityEngine.Object)returnGO != (UnityEngine.Object)null && returnFunc != string.Empty)
+		if (returnGO != null && returnFunc != string.Empty)
 		{
 			returnGO.SendMessage(returnFunc, false);
 		}
@@ -255,7 +247,7 @@ public class BuyAllCharacters : MonoBehaviour
 
 	public virtual void closeRequester()
 	{
-		iTween.ScaleTo(((Component)this).gameObject, (Hashtable)new Hash
+		iTween.ScaleTo(gameObject, new Hash
 		{
 			{
 				"scale",
@@ -275,7 +267,7 @@ public class BuyAllCharacters : MonoBehaviour
 			},
 			{
 				"oncompletetarget",
-				((Component)this).gameObject
+				gameObject
 			},
 			{
 				"oncomplete",
@@ -295,10 +287,8 @@ public class BuyAllCharacters : MonoBehaviour
 		{
 			int targetY = 0;
 			Vector3 localPosition = chooserPanel.transform.localPosition;
-			float y;
-			localPosition.y = y = (float)targetY;
-			Vector3 position;
-			chooserPanel.transform.localPosition = position = localPosition;
+			localPosition.y = targetY;
+			chooserPanel.transform.localPosition = localPosition;
 		}
 	}
 
@@ -314,10 +304,8 @@ public class BuyAllCharacters : MonoBehaviour
 				// showCharChooser brings it back to y 0 when OK is pressed.
 				int targetY = -3000;
 				Vector3 localPosition = chooserPanel.transform.localPosition;
-				float y;
-				localPosition.y = y = (float)targetY;
-				Vector3 position;
-				chooserPanel.transform.localPosition = position = localPosition;
+				localPosition.y = targetY;
+				chooserPanel.transform.localPosition = localPosition;
 			}
 			Hashtable value = new Hash
 			{
@@ -327,7 +315,7 @@ public class BuyAllCharacters : MonoBehaviour
 				},
 				{
 					"Go",
-					((Component)this).gameObject
+					gameObject
 				},
 				{
 					"Func",
@@ -345,7 +333,7 @@ public class BuyAllCharacters : MonoBehaviour
 		// the unlock-all product closes this one.
 		if (action == iapIdentifier || action == unlockAllBundleId)
 		{
-			if ((UnityEngine.Object)returnGO != (UnityEngine.Object)null && returnFunc != string.Empty)
+			if (returnGO != null && returnFunc != string.Empty)
 			{
 				returnGO.SendMessage(returnFunc, true);
 			}

@@ -81,7 +81,7 @@ public class BuyOrTryAgain : MonoBehaviour
 		string productSuffix = (string)productNameValue;
 		productSuffix = productSuffix.ToLower();
 		productSuffix = productSuffix.Replace(" ", string.Empty);
-		string bundleIdentifier = ((GameFunctions)((UnityEngine.Object)GameObject.Find("GameFunctions").GetComponent(typeof(GameFunctions)))).bundleIdentifier;
+		string bundleIdentifier = ((GameFunctions)GameObject.Find("GameFunctions").GetComponent(typeof(GameFunctions))).bundleIdentifier;
 		iapIdentifier = RuntimeServices.op_Addition(RuntimeServices.op_Addition(bundleIdentifier, "."), productSuffix);
 		// "1" is shown when the store has no product for this id.
 		string price = "1";
@@ -91,20 +91,18 @@ public class BuyOrTryAgain : MonoBehaviour
 			price = product.metadata.localizedPriceString;
 		}
 		priceText.text = price;
-		BuyOrTryAgain goOwner = this;
 		object goValue = @params["Go"];
 		if (!(goValue is GameObject))
 		{
 			goValue = RuntimeServices.Coerce(goValue, typeof(GameObject));
 		}
-		goOwner.returnGO = (GameObject)goValue;
-		BuyOrTryAgain funcOwner = this;
+		returnGO = (GameObject)goValue;
 		object funcValue = @params["Func"];
 		if (!(funcValue is string))
 		{
 			funcValue = RuntimeServices.Coerce(funcValue, typeof(string));
 		}
-		funcOwner.returnFunc = (string)funcValue;
+		returnFunc = (string)funcValue;
 		setCharacter(characterNameToId(charName));
 		// With at least 100 coins the coin offer is shown and the video offer hidden; the video is
 		// offered only when coins are short and a rewarded video is ready. With neither, only the
@@ -128,9 +126,9 @@ public class BuyOrTryAgain : MonoBehaviour
 				videoSection.SetActive(false);
 			}
 		}
-		((Component)this).gameObject.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
+		gameObject.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
 		// This open tween has no oncomplete callback, unlike the other dialogs.
-		iTween.ScaleTo(((Component)this).gameObject, new Hash
+		iTween.ScaleTo(gameObject, new Hash
 		{
 			{
 				"scale",
@@ -153,31 +151,25 @@ public class BuyOrTryAgain : MonoBehaviour
 
 	public virtual void setCharacter(int id)
 	{
-		GameObject parentGO = null;
-		GameObject characterGO = null;
-		parentGO = GameObject.Find("BuyOrTryAgain/CharacterWidget/SelectCharacter");
+		GameObject parentGO = GameObject.Find("BuyOrTryAgain/CharacterWidget/SelectCharacter");
 		if (parentGO.transform.childCount > 0)
 		{
-			UnityEngine.Object.Destroy(((Component)parentGO.transform.GetChild(0)).gameObject);
+			UnityEngine.Object.Destroy(parentGO.transform.GetChild(0).gameObject);
 		}
-		characterGO = NGUITools.AddChild(parentGO, characterList.characterPrefabs[id]);
+		GameObject characterGO = NGUITools.AddChild(parentGO, characterList.characterPrefabs[id]);
 		NGUITools.SetChildLayer(characterGO.transform, LayerMask.NameToLayer("NGUI"));
 		((Animator)characterGO.GetComponent(typeof(Animator))).runtimeAnimatorController = animalAnimations;
 		characterGO.AddComponent(typeof(animationControllerCharChooser));
 		int depth = 2;
 		Vector3 localPosition = characterGO.transform.localPosition;
-		float z;
-		localPosition.z = z = (float)depth;
-		Vector3 position;
-		characterGO.transform.localPosition = position = localPosition;
+		localPosition.z = depth;
+		characterGO.transform.localPosition = localPosition;
 	}
 
 	public virtual int characterNameToId(string findName)
 	{
-		int i;
-		i = default(int);
+		int i = 0;
 		int foundId = 0;
-		i = 0;
 		// Returns the last matching index, or 0 when no name matches, so an unknown name shows the
 		// first character.
 		while (i < characterList.characterPrefabs.Length)
@@ -212,7 +204,7 @@ public class BuyOrTryAgain : MonoBehaviour
 	{
 		// Spends the coins, then reports true to the caller so the character is kept for one game.
 		GameObject.Find("CoinHandler").SendMessage("useCoins", 100);
-		if ((UnityEngine.Object)returnGO != (UnityEngine.Object)null && returnFunc != string.Empty)
+		if (returnGO != null && returnFunc != string.Empty)
 		{
 			returnGO.SendMessage(returnFunc, true);
 		}
@@ -236,7 +228,7 @@ public class BuyOrTryAgain : MonoBehaviour
 		});
 		// The caller gets false here before the video runs, and the dialog is hidden at once
 		// without the close animation.
-		if ((UnityEngine.Object)returnGO != (UnityEngine.Object)null && returnFunc != string.Empty)
+		if (returnGO != null && returnFunc != string.Empty)
 		{
 			returnGO.SendMessage(returnFunc, false);
 		}
@@ -247,7 +239,7 @@ public class BuyOrTryAgain : MonoBehaviour
 	{
 		if (success)
 		{
-			if ((UnityEngine.Object)returnGO != (UnityEngine.Object)null && returnFunc != string.Empty)
+			if (returnGO != null && returnFunc != string.Empty)
 			{
 				returnGO.SendMessage(returnFunc, true);
 			}
@@ -266,7 +258,7 @@ public class BuyOrTryAgain : MonoBehaviour
 				},
 				{
 					"Go",
-					((Component)this).gameObject
+					gameObject
 				},
 				{
 					"Func",
@@ -292,7 +284,7 @@ public class BuyOrTryAgain : MonoBehaviour
 
 	public virtual void exitButton()
 	{
-		if ((UnityEngine.Object)returnGO != (UnityEngine.Object)null && returnFunc != string.Empty)
+		if (returnGO != null && returnFunc != string.Empty)
 		{
 			returnGO.SendMessage(returnFunc, false);
 		}
@@ -301,7 +293,7 @@ public class BuyOrTryAgain : MonoBehaviour
 
 	public virtual void closeRequester()
 	{
-		iTween.ScaleTo(((Component)this).gameObject, (Hashtable)new Hash
+		iTween.ScaleTo(gameObject, new Hash
 		{
 			{
 				"scale",
@@ -321,7 +313,7 @@ public class BuyOrTryAgain : MonoBehaviour
 			},
 			{
 				"oncompletetarget",
-				((Component)this).gameObject
+				gameObject
 			},
 			{
 				"oncomplete",
@@ -357,7 +349,7 @@ public class BuyOrTryAgain : MonoBehaviour
 		Debug.Log(RuntimeServices.op_Addition("PURCHASE SUCCESSFULL: ", action));
 		// Unlike the other dialogs there is no product id check, so a success for any product
 		// closes this dialog and reports true to the caller.
-		if ((UnityEngine.Object)returnGO != (UnityEngine.Object)null && returnFunc != string.Empty)
+		if (returnGO != null && returnFunc != string.Empty)
 		{
 			returnGO.SendMessage(returnFunc, true);
 		}

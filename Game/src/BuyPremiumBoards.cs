@@ -50,23 +50,21 @@ public class BuyPremiumBoards : MonoBehaviour
 			price = product.metadata.localizedPriceString;
 		}
 		priceText.text = price;
-		BuyPremiumBoards goOwner = this;
 		object goValue = @params["Go"];
 		if (!(goValue is GameObject))
 		{
 			goValue = RuntimeServices.Coerce(goValue, typeof(GameObject));
 		}
-		goOwner.returnGO = (GameObject)goValue;
-		BuyPremiumBoards funcOwner = this;
+		returnGO = (GameObject)goValue;
 		object funcValue = @params["Func"];
 		if (!(funcValue is string))
 		{
 			funcValue = RuntimeServices.Coerce(funcValue, typeof(string));
 		}
-		funcOwner.returnFunc = (string)funcValue;
-		((Component)this).gameObject.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
+		returnFunc = (string)funcValue;
+		gameObject.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
 		// The oncomplete callback names animCharacter, a method this class does not define.
-		iTween.ScaleTo(((Component)this).gameObject, new Hash
+		iTween.ScaleTo(gameObject, new Hash
 		{
 			{
 				"scale",
@@ -86,7 +84,7 @@ public class BuyPremiumBoards : MonoBehaviour
 			},
 			{
 				"oncompletetarget",
-				((Component)this).gameObject
+				gameObject
 			},
 			{
 				"oncomplete",
@@ -114,7 +112,7 @@ public class BuyPremiumBoards : MonoBehaviour
 
 	public virtual void exitButton()
 	{
-		if ((UnityEngine.Object)returnGO != (UnityEngine.Object)null && returnFunc != string.Empty)
+		if (returnGO != null && returnFunc != string.Empty)
 		{
 			returnGO.SendMessage(returnFunc, false);
 		}
@@ -123,7 +121,7 @@ public class BuyPremiumBoards : MonoBehaviour
 
 	public virtual void closeRequester()
 	{
-		iTween.ScaleTo(((Component)this).gameObject, (Hashtable)new Hash
+		iTween.ScaleTo(gameObject, new Hash
 		{
 			{
 				"scale",
@@ -143,7 +141,7 @@ public class BuyPremiumBoards : MonoBehaviour
 			},
 			{
 				"oncompletetarget",
-				((Component)this).gameObject
+				gameObject
 			},
 			{
 				"oncomplete",
@@ -193,7 +191,7 @@ public class BuyPremiumBoards : MonoBehaviour
 			};
 			// Shows the unlocked message before the caller is told and the dialog closes.
 			GameObject.Find("Panel-QuickMessage").SendMessage("open", value);
-			if ((UnityEngine.Object)returnGO != (UnityEngine.Object)null && returnFunc != string.Empty)
+			if (returnGO != null && returnFunc != string.Empty)
 			{
 				returnGO.SendMessage(returnFunc, true);
 			}
