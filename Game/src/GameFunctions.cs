@@ -179,8 +179,7 @@ public class GameFunctions : MonoBehaviour {
 	/// </summary>
 	public virtual int timeFromStartDate(int year, int month, int day, int hour, int minutes) { //calculates the time from the given date to now
 		DateTime startDate = new DateTime( year, month, day, hour, minutes,0,System.DateTimeKind.Local );
-		int tmp1 = UnityScript.Lang.UnityBuiltins.parseInt((DateTime.Now - startDate).TotalSeconds);
-		return tmp1;
+		return UnityScript.Lang.UnityBuiltins.parseInt((DateTime.Now - startDate).TotalSeconds);
 	}
 	
 	/// <summary>
@@ -188,8 +187,7 @@ public class GameFunctions : MonoBehaviour {
 	/// </summary>
 	public virtual int timeToExpiredDate(int year, int month, int day, int hour, int minutes) { //calculates the time that's left from now to the given date
 		DateTime startDate = new DateTime( year, month, day, hour, minutes,0,System.DateTimeKind.Local );
-		int tmp1 = UnityScript.Lang.UnityBuiltins.parseInt((startDate - DateTime.Now).TotalSeconds);
-		return tmp1;
+		return UnityScript.Lang.UnityBuiltins.parseInt((startDate - DateTime.Now).TotalSeconds);
 	}
 	
 	/* UPDATE CODE - versionCheckOnline MUST be enabled to make the update check work */

@@ -27,7 +27,7 @@ public class SharingTS : MonoBehaviour
 	public virtual void share(string socialMessage) {
 		// Shares the screenshot taken in Awake. Needs an object named "GameFunctions" in the scene;
 		// its gameName sets the subject.
-		string path = (Application.persistentDataPath + "/") + "" + screenshotFilename;
+		string path = Application.persistentDataPath + "/" + screenshotFilename;
 		
 		// The Android intent is built only outside the editor, but the analytics event below is
 		// sent in both cases.

@@ -10,7 +10,7 @@ public static class RpcHelper {
     /// </summary>
     public static IEnumerator OnFail(this IRpc rpc, Action<Exception> onFail) {
         while (!rpc.Ready) {
-            yield return (object)0;
+            yield return 0;
         }
         try {
             rpc.Check();
@@ -27,7 +27,7 @@ public static class RpcHelper {
 
     public static IEnumerator OnSuccess(this IRpc rpc, Action onSuccess) {
         while (!rpc.Ready) {
-            yield return (object)0;
+            yield return 0;
         }
         try {
             rpc.Check();
@@ -39,7 +39,7 @@ public static class RpcHelper {
 
     public static IEnumerator OnSuccess<R>(this R rpc, Action<R> onSuccess) where R : IRpc {
         while (!rpc.Ready) {
-            yield return (object)0;
+            yield return 0;
         }
         try {
             rpc.Check();
@@ -51,7 +51,7 @@ public static class RpcHelper {
 
     public static IEnumerator Track(this IRpc rpc) {
         while (!rpc.Ready) {
-            yield return (object)0;
+            yield return 0;
         }
         try {
             rpc.Check();
@@ -66,7 +66,7 @@ public static class RpcHelper {
     /// </summary>
     public static IEnumerator OnRespond(this IRpc rpc, Action onSuccess, Action<Exception> onFail = null) {
         while (!rpc.Ready) {
-            yield return (object)0;
+            yield return 0;
         }
         try {
             rpc.Check();

@@ -36,8 +36,8 @@ namespace Protocol {
 					_FindRpc<Rpc_JoinRoom>(id)._Success(isSuccess, failReason);
 					break;
 				case 255:
-					string exceptionMessage1 = r.ReadString();
-					_FindRpc<Rpc_JoinRoom>(id)._Fail(new Igor.UnknownRemoteException(exceptionMessage1));
+					string exceptionMessage = r.ReadString();
+					_FindRpc<Rpc_JoinRoom>(id)._Fail(new Igor.UnknownRemoteException(exceptionMessage));
 					break;
 			}
 		}
@@ -78,8 +78,8 @@ namespace Protocol {
 					_FindRpc<Rpc_CreateRoom>(id)._Success(roomId);
 					break;
 				case 255:
-					string exceptionMessage1 = r.ReadString();
-					_FindRpc<Rpc_CreateRoom>(id)._Fail(new Igor.UnknownRemoteException(exceptionMessage1));
+					string exceptionMessage = r.ReadString();
+					_FindRpc<Rpc_CreateRoom>(id)._Fail(new Igor.UnknownRemoteException(exceptionMessage));
 					break;
 			}
 		}
@@ -115,8 +115,8 @@ namespace Protocol {
 					_FindRpc<Rpc_GetRoomList>(id)._Success(rooms);
 					break;
 				case 255:
-					string exceptionMessage1 = r.ReadString();
-					_FindRpc<Rpc_GetRoomList>(id)._Fail(new Igor.UnknownRemoteException(exceptionMessage1));
+					string exceptionMessage = r.ReadString();
+					_FindRpc<Rpc_GetRoomList>(id)._Fail(new Igor.UnknownRemoteException(exceptionMessage));
 					break;
 			}
 		}
@@ -140,8 +140,8 @@ namespace Protocol {
 					_FindRpc<Rpc_GetData>(id)._Success(data);
 					break;
 				case 255:
-					string exceptionMessage1 = r.ReadString();
-					_FindRpc<Rpc_GetData>(id)._Fail(new Igor.UnknownRemoteException(exceptionMessage1));
+					string exceptionMessage = r.ReadString();
+					_FindRpc<Rpc_GetData>(id)._Fail(new Igor.UnknownRemoteException(exceptionMessage));
 					break;
 			}
 		}
@@ -173,8 +173,8 @@ namespace Protocol {
 					_FindRpc<Rpc_GetValue>(id)._Success(value);
 					break;
 				case 255:
-					string exceptionMessage1 = r.ReadString();
-					_FindRpc<Rpc_GetValue>(id)._Fail(new Igor.UnknownRemoteException(exceptionMessage1));
+					string exceptionMessage = r.ReadString();
+					_FindRpc<Rpc_GetValue>(id)._Fail(new Igor.UnknownRemoteException(exceptionMessage));
 					break;
 			}
 		}
@@ -219,8 +219,8 @@ namespace Protocol {
 					_FindRpc<Rpc_GetPlayers>(id)._Success(players);
 					break;
 				case 255:
-					string exceptionMessage1 = r.ReadString();
-					_FindRpc<Rpc_GetPlayers>(id)._Fail(new Igor.UnknownRemoteException(exceptionMessage1));
+					string exceptionMessage = r.ReadString();
+					_FindRpc<Rpc_GetPlayers>(id)._Fail(new Igor.UnknownRemoteException(exceptionMessage));
 					break;
 			}
 		}

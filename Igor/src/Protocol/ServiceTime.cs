@@ -55,8 +55,8 @@ namespace Protocol {
                     _FindRpc<Rpc_Sync>(id)._Success(serverTime);
                     break;
                 case 255:
-                    string exceptionMessage1 = r.ReadString();
-                    _FindRpc<Rpc_Sync>(id)._Fail(new Igor.UnknownRemoteException(exceptionMessage1));
+                    string exceptionMessage = r.ReadString();
+                    _FindRpc<Rpc_Sync>(id)._Fail(new Igor.UnknownRemoteException(exceptionMessage));
                     break;
             }
         }
